@@ -1,0 +1,7 @@
+namespace ViperMaxOperators
+{
+	public static class UtilityOps
+	{
+		public static bool IsNull<T>(T x) => x == null;
+	}
+}
