@@ -25,7 +25,7 @@ namespace Viper3dsMaxBridge
 	{
 		static readonly Type[] OperatorClasses =
 		{
-			typeof(CacheOps), typeof(ArrayOps), typeof(MathOps), typeof(UtilityOps), typeof(ViperMaxTriMeshOps),
+			typeof(CacheOps), typeof(ArrayOps), typeof(MathOps), typeof(UtilityOps), typeof(GeometryOps), typeof(ViperMaxTriMeshOps),
 			typeof(SplineOps), typeof(MapOps), typeof(OpenVDBOps), typeof(PhysicsOps), typeof(ViperGeometryOps.TriMeshOps),
 			typeof(ViperGeometryOps.RandomOps),
 		};

@@ -2,6 +2,9 @@ namespace ViperMaxOperators
 {
 	public static class UtilityOps
 	{
-		public static bool IsNull<T>(T x) => x == null;
+		public static bool IsNull<T>(T x)
+		{
+			return x == null;
+		}
 	}
 }

@@ -55,7 +55,10 @@ namespace ViperMaxOperators.BulletPhysicsOps
 			return b;
 		}
 
-		internal static JVector J(Vector3 v) => new JVector(v.X, v.Y, v.Z);
+		internal static JVector J(Vector3 v)
+		{
+			return new JVector(v.X, v.Y, v.Z);
+		}
 
 		static float PerStep(float perSecond) => 1 - MathF.Pow(1 - Math.Clamp(perSecond, 0, 1), World.TimeStep);
 	}
