@@ -27,10 +27,16 @@ namespace ViperMaxOperators
 		}
 
 		/// <summary>
-		/// a's vertices and faces followed by b's, with their channels joined.
+		/// a's vertices and faces followed by b's, with their channels joined. A mesh without visible edges shows them all,
+		/// so it keeps them visible in the joined channel.
 		/// </summary>
 		public static TriMesh CombineMeshes(TriMesh a, TriMesh b)
 		{
+			if (a.MeshData.GetChannel("VisibleEdges") != null || b.MeshData.GetChannel("VisibleEdges") != null)
+			{
+				a = GeometryOps.SetVisibleEdges(a, GeometryOps.VisibleEdges(a));
+				b = GeometryOps.SetVisibleEdges(b, GeometryOps.VisibleEdges(b));
+			}
 			return new TriMesh(a.MeshData.Combine(b.MeshData));
 		}
 

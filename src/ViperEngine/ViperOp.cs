@@ -114,19 +114,15 @@ namespace ViperEngine
 		public ViperInputBaseOp(string kind, string name, MethodInfo signature)
 			: base(kind + ": " + name, signature)
 		{
-			Kind = kind;
 		}
 
 		public ViperInputBaseOp(string kind, string name, Type inputType)
 			: base(kind + ": " + name, null)
 		{
-			Kind = kind;
 			this.inputType = inputType;
 			DisplayName = kind + ": " + (name == Util.Util.TypeStringDisplay(inputType) ? Util.TypeRenamer.Rename(inputType) : name);
 			Category = kind + "s";
 		}
-
-		public string Kind { get; private set; }
 
 		public virtual Type InputType
 		{

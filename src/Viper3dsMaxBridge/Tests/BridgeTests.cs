@@ -1,7 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Text;
+using Autodesk.Geometry3D;
+using Autodesk.Sequences;
+using Microsoft.Xna.Framework;
 using NUnit.Framework;
 using ViperEngine;
 using ViperMaxOperators;
@@ -53,6 +57,35 @@ namespace Viper3dsMaxBridge.Tests
 			var e = Assert.Catch<ArgumentException>(() => GeometryOps.MapChannelVertexBuffer(null));
 			var name = typeof(GeometryOps).GetMethod("MapChannelVertexBuffer").GetParameters()[0].Name;
 			Assert.AreEqual("Parameter 0 (" + name + ") of operator MapChannelVertexBuffer cannot be null.", e.Message);
+		}
+
+		[Test]
+		public void CombinedMeshKeepsTheEdgesOfAMeshWithoutVisibleEdgesShown()
+		{
+			var combined = ViperMaxTriMeshOps.CombineMeshes(ViperMaxTriMeshOps.CreateBox(1f, 1f, 1f), MeshBuilder.Icosahedron(1f));
+			Assert.AreEqual(6 + 20, GeometryOps.Mesh_Face_Polygon_Ids(combined).Distinct().Count());
+		}
+
+		[Test]
+		public void SetPixelLeavesItsInputAsItWas()
+		{
+			var black = MapOps.CreateBitmap(1, 1);
+			MapOps.SetPixel(black, 0, 0, Vector3.One);
+			Assert.AreEqual(Vector3.Zero, MapOps.GetPixel(black, 0, 0));
+		}
+
+		[Test]
+		public void GridVerticesOnlyAtTheLeafDepthAndOnlyForAnOpenFile()
+		{
+			var path = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".vdb");
+			var positions = ImmutableArray.Create(Vector3.Zero, Vector3.One);
+			Assert.IsFalse(OpenVDBOps.PutFloatArrayAsGrid(path, "grid", Matrix.Identity, positions, ImmutableArray.Create(1f, 2f), 0f));
+			OpenVDBOps.CreateNewOpenVDBFile(path);
+			OpenVDBOps.PutFloatArrayAsGrid(path, "grid", Matrix.Identity, positions, ImmutableArray.Create(1f, 2f), 0f);
+			OpenVDBOps.WriteOpenVDBFile(path);
+			Assert.AreEqual(2, OpenVDBOps.GetGridVertices(path, "grid", 3, 3).Count);
+			Assert.AreEqual(0, OpenVDBOps.GetGridVertices(path, "grid", 0, 2).Count);
+			File.Delete(path);
 		}
 
 		[Test]
