@@ -15,7 +15,8 @@ namespace ViperMaxOperators
 	/// </summary>
 	public static class GeometryOps
 	{
-		const string VisibleEdgesName = "VisibleEdges", MaterialIdsName = "MaterialIds", SmoothingGroupsName = "SmoothingGroups";
+		internal const string VisibleEdgesName = "VisibleEdges";
+		const string MaterialIdsName = "MaterialIds", SmoothingGroupsName = "SmoothingGroups";
 
 		/// <summary>
 		/// Names of map channels -2..1; the others are "Map channel " + id.

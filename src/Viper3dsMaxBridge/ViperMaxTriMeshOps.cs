@@ -11,7 +11,7 @@ namespace ViperMaxOperators
 	{
 		/// <summary>
 		/// A box on the XY plane (width along X, length along Y, height up Z) with 8 shared vertices and 12 faces; each
-		/// side is two triangles (a,b,c), (a,c,d) whose shared diagonal is hidden in the "VisibleEdges" channel.
+		/// side is two triangles (a,b,c), (a,c,d) whose shared diagonal is hidden (SetVisibleEdges).
 		/// </summary>
 		public static TriMesh CreateBox(float width, float length, float height)
 		{
@@ -22,8 +22,7 @@ namespace ViperMaxOperators
 			var sides = new[] { 0, 3, 2, 1, 4, 5, 6, 7, 0, 1, 5, 4, 1, 2, 6, 5, 2, 3, 7, 6, 3, 0, 4, 7 };
 			var indices = Enumerable.Range(0, 6).SelectMany(s => new[] { 0, 1, 2, 0, 2, 3 }.Select(k => sides[s * 4 + k]));
 			var visible = Enumerable.Repeat(new[] { true, true, false, false, true, true }, 6).SelectMany(e => e);
-			return new TriMesh(new MeshData(v, ImmutableArray.ToIArray(indices))
-				.CreateAndAssignChannel("VisibleEdges", MeshData.ChannelType.POINT, ImmutableArray.ToIArray(visible)));
+			return GeometryOps.SetVisibleEdges(new TriMesh(v, ImmutableArray.ToIArray(indices)), ImmutableArray.ToIArray(visible));
 		}
 
 		/// <summary>
@@ -32,7 +31,7 @@ namespace ViperMaxOperators
 		/// </summary>
 		public static TriMesh CombineMeshes(TriMesh a, TriMesh b)
 		{
-			if (a.MeshData.GetChannel("VisibleEdges") != null || b.MeshData.GetChannel("VisibleEdges") != null)
+			if (a.MeshData.GetChannel(GeometryOps.VisibleEdgesName) != null || b.MeshData.GetChannel(GeometryOps.VisibleEdgesName) != null)
 			{
 				a = GeometryOps.SetVisibleEdges(a, GeometryOps.VisibleEdges(a));
 				b = GeometryOps.SetVisibleEdges(b, GeometryOps.VisibleEdges(b));
