@@ -74,7 +74,7 @@ namespace ViperEngine
 			var instance = new Dictionary<ViperNode, Expression>();
 			for (int i = 0; i < inputs.Count; i++)
 				instance[inputs[i]] = parameters[i];
-			var body = new Compiler(state).Body(Graph.RootNode, instance, null);
+			var body = new Compiler(state, null).Body(Graph.RootNode, instance, null);
 			parameters.Insert(0, state);
 			return Expression.Lambda(Expression.GetFuncType(parameters.Select(p => p.Type).Concat(new[] { body.Type }).ToArray()), body, parameters).Compile();
 		}
@@ -101,18 +101,25 @@ namespace ViperEngine
 		/// <summary>
 		/// Builds expressions for typed nodes. Each node runs at most once per call of the function it is in:
 		/// its value is kept in a variable with a flag that says it is there. Inlined compounds are keyed by
-		/// the dictionary of their inputs.
+		/// the dictionary of their inputs. Each cache node gets one cache id for each inlined use of its graph.
 		/// </summary>
 		sealed class Compiler
 		{
 			readonly ParameterExpression state;
+			readonly Dictionary<object, object> uses;
+			readonly Dictionary<object, int> cacheIds;
 			readonly List<ParameterExpression> variables = new List<ParameterExpression>();
 			readonly Dictionary<Tuple<object, ViperNode>, Tuple<ParameterExpression, ParameterExpression>> slots =
 				new Dictionary<Tuple<object, ViperNode>, Tuple<ParameterExpression, ParameterExpression>>();
 
-			public Compiler(ParameterExpression state)
+			/// <summary>
+			/// A compiler of the same call as parent, which shares its uses and cache ids.
+			/// </summary>
+			public Compiler(ParameterExpression state, Compiler parent)
 			{
 				this.state = state;
+				uses = parent == null ? new Dictionary<object, object>() : parent.uses;
+				cacheIds = parent == null ? new Dictionary<object, int>() : parent.cacheIds;
 			}
 
 			/// <summary>
@@ -129,7 +136,7 @@ namespace ViperEngine
 			Expression Value(ViperNode node, Dictionary<ViperNode, Expression> instance, List<Expression> code, HashSet<Tuple<object, ViperNode>> done)
 			{
 				if (node.Op is ViperConstant)
-					return node.Op.Apply(node, state, null);
+					return node.Op.Apply(node, state, null, 0);
 				if (node.Op is ViperInputBaseOp)
 					return instance[node];
 				var key = Tuple.Create((object)instance, node);
@@ -158,7 +165,7 @@ namespace ViperEngine
 				int k = 0;
 				foreach (var i in node.FreeSlots)
 					preset[i] = parameters[k++];
-				return Expression.Lambda(node.Type, new Compiler(state).Body(node, instance, preset), parameters);
+				return Expression.Lambda(node.Type, new Compiler(state, this).Body(node, instance, preset), parameters);
 			}
 
 			/// <summary>
@@ -181,33 +188,41 @@ namespace ViperEngine
 						args[i] = Value(node.Inputs[i], instance, code, done);
 				}
 				if (!node.Mapped.Contains(true))
-					return Apply(node, args, code, done);
+					return Apply(node, instance, args, code, done);
 				// Mapped: the operator runs on element i of each mapped input, the others as they are.
 				var index = Expression.Parameter(typeof(int));
 				var count = Enumerable.Range(0, args.Length).Where(i => node.Mapped[i]).Select(i => (Expression)Expression.Property(args[i], "Count"))
 					.Aggregate((a, b) => Expression.Call(typeof(Math).GetMethod("Min", new[] { typeof(int), typeof(int) }), a, b));
 				var elements = args.Select((a, i) => node.Mapped[i] ? Expression.Property(a, "Item", index) : a).ToArray();
-				var inner = new Compiler(state);
+				var inner = new Compiler(state, this);
 				var elementCode = new List<Expression>();
-				elementCode.Add(inner.Apply(node, elements, elementCode, new HashSet<Tuple<object, ViperNode>>()));
+				elementCode.Add(inner.Apply(node, instance, elements, elementCode, new HashSet<Tuple<object, ViperNode>>()));
 				var select = typeof(ImmutableArray).GetMethods().First(m => m.Name == "Select" && m.GetParameters()[1].ParameterType.GetGenericArguments().Length == 2);
 				return Expression.Call(select.MakeGenericMethod(typeof(int), node.ReturnType), Expression.Call(typeof(ImmutableArray).GetMethod("Range"), count),
 					Expression.Lambda(Expression.Block(inner.variables, elementCode), index));
 			}
 
 			/// <summary>
-			/// A compound is inlined: the inner graph, typed for these inputs, is compiled in place.
+			/// A compound is inlined: the inner graph, typed for these inputs, is compiled in place. A use is keyed
+			/// by the use it is in and its node, the same for every branch and function that reaches it.
 			/// </summary>
-			Expression Apply(ViperNode node, Expression[] args, List<Expression> code, HashSet<Tuple<object, ViperNode>> done)
+			Expression Apply(ViperNode node, Dictionary<ViperNode, Expression> outer, Expression[] args, List<Expression> code, HashSet<Tuple<object, ViperNode>> done)
 			{
+				object use;
+				var key = Tuple.Create(uses.TryGetValue(outer, out use) ? use : outer, node);
 				var compound = node.Op as ViperCompound;
 				if (compound == null)
-					return node.Op.Apply(node, state, args);
+				{
+					if (!cacheIds.ContainsKey(key))
+						cacheIds[key] = cacheIds.Count;
+					return node.Op.Apply(node, state, args, cacheIds[key]);
+				}
 				var inputs = compound.Graph.Inputs;
 				compound.Graph.ProcessGraphTransformations(args.Select(a => a.Type).ToArray());
 				var instance = new Dictionary<ViperNode, Expression>();
+				uses[instance] = key;
 				for (int i = 0; i < inputs.Count; i++)
-					instance[inputs[i]] = ((ViperInputBaseOp)inputs[i].Op).PassThroughOp.Apply(inputs[i], state, new[] { args[i] });
+					instance[inputs[i]] = ((ViperInputBaseOp)inputs[i].Op).PassThroughOp.Apply(inputs[i], state, new[] { args[i] }, 0);
 				return Value(compound.Graph.RootNode, instance, code, done);
 			}
 		}

@@ -41,7 +41,7 @@ namespace ViperEngine
 		public MethodInfo Signature { get; protected set; }
 
 		/// <summary>
-		/// A signature starting with an InstanceState gets the call's state and the node's id before the inputs.
+		/// A signature starting with an InstanceState gets the call's state and the node's cache id before the inputs.
 		/// </summary>
 		internal bool TakesInstanceState
 		{
@@ -74,10 +74,10 @@ namespace ViperEngine
 		/// <summary>
 		/// The expression of this operator applied to args, for a node typed by ViperGraph.
 		/// </summary>
-		internal virtual Expression Apply(ViperNode node, Expression state, Expression[] args)
+		internal virtual Expression Apply(ViperNode node, Expression state, Expression[] args, int cacheId)
 		{
 			var method = Signature.IsGenericMethodDefinition ? Signature.MakeGenericMethod(node.GenericArguments) : Signature;
-			var all = TakesInstanceState ? new[] { state, Expression.Constant(node.Id) }.Concat(args).ToArray() : args;
+			var all = TakesInstanceState ? new[] { state, Expression.Constant(cacheId) }.Concat(args).ToArray() : args;
 			return Expression.Call(method, method.GetParameters().Select((p, i) => Convert(all[i], p.ParameterType)));
 		}
 
@@ -181,7 +181,7 @@ namespace ViperEngine
 			get { return PassType; }
 		}
 
-		internal override Expression Apply(ViperNode node, Expression state, Expression[] args)
+		internal override Expression Apply(ViperNode node, Expression state, Expression[] args, int cacheId)
 		{
 			return args[0];
 		}
@@ -225,7 +225,7 @@ namespace ViperEngine
 			get { return ValueType; }
 		}
 
-		internal override Expression Apply(ViperNode node, Expression state, Expression[] args)
+		internal override Expression Apply(ViperNode node, Expression state, Expression[] args, int cacheId)
 		{
 			return Expression.Constant(Value, ValueType);
 		}

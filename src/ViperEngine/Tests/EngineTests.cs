@@ -50,6 +50,17 @@ namespace ViperEngine.Tests
 		}
 
 		[Test]
+		public void EachUseOfACompoundKeepsItsOwnCache()
+		{
+			var timesTen = Compound("CachedTimesTen", Node("CachedValue", Node("CreateStaticCache", Fxn("Multiply", Node("Input: Int32"), 10)), 0));
+			var first = timesTen.Instance();
+			first.Inputs[0] = Node("Pass-through: Int32", 1);
+			var second = timesTen.Instance();
+			second.Inputs[0] = Node("Pass-through: Int32", 2);
+			TestNode(Node("Array2", first, second), new[] { 10, 20 });
+		}
+
+		[Test]
 		public void ConstantsReadBackTheirText()
 		{
 			foreach (var value in new object[] { 2f, -3, 0.25f, true, "5", new Vector3(1, 0.5f, -2) })

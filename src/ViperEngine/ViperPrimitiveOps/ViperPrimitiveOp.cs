@@ -26,7 +26,7 @@ namespace ViperEngine.ViperPrimitiveOps
 			return input >= firstLazyInput;
 		}
 
-		internal override Expression Apply(ViperNode node, Expression state, Expression[] args)
+		internal override Expression Apply(ViperNode node, Expression state, Expression[] args, int cacheId)
 		{
 			return build(args);
 		}
