@@ -133,8 +133,7 @@ namespace Viper3dsMaxBridge
 					files[xml.Name].Add(xml);
 				}
 			var log = new StringBuilder();
-			foreach (var xml in FindHighestCompoundVersions(log, files).Values)
-				context.Register(ViperCompound.Load(xml.fileName));
+			ViperCompound.LoadAndRegisterCompounds(FindHighestCompoundVersions(log, files).Values, true);
 			Console.Write(log);
 		}
 

@@ -29,6 +29,14 @@ namespace ViperEngine
 		}
 
 		/// <summary>
+		/// The identifiers of the operators that the graph's nodes use.
+		/// </summary>
+		public IEnumerable<string> OperatorIdentifiers
+		{
+			get { return root.Elements("node").Select(e => (string)e.Attribute("op")).Where(op => op != null); }
+		}
+
+		/// <summary>
 		/// Builds the graph; its operators must be registered.
 		/// </summary>
 		public ViperGraph LoadGraph()

@@ -90,10 +90,24 @@ namespace ViperEngine
 		/// </summary>
 		public static void LoadAndRegisterCompounds(string directory, bool replaceRegistered)
 		{
-			foreach (var file in Directory.GetFiles(directory, ViperFileExtensions.Instance.CompoundFilesFilter, SearchOption.AllDirectories))
+			LoadAndRegisterCompounds(Directory.GetFiles(directory, ViperFileExtensions.Instance.CompoundFilesFilter, SearchOption.AllDirectories)
+				.Select(file => new GraphXML(file)), replaceRegistered);
+		}
+
+		/// <summary>
+		/// Registers each compound after the compounds it uses: next comes one whose operators are all registered,
+		/// else the first left, which fails on the operator that is missing.
+		/// </summary>
+		public static void LoadAndRegisterCompounds(IEnumerable<GraphXML> files, bool replaceRegistered)
+		{
+			var left = files.ToList();
+			while (left.Count > 0)
 			{
-				var compound = Load(file);
-				if (replaceRegistered || !ViperContext.GlobalContext.GetAllOps().ContainsKey(compound.Identifier))
+				var ops = ViperContext.GlobalContext.GetAllOps();
+				var xml = left.FirstOrDefault(x => x.OperatorIdentifiers.All(ops.ContainsKey)) ?? left[0];
+				left.Remove(xml);
+				var compound = Load(xml.fileName);
+				if (replaceRegistered || !ops.ContainsKey(compound.Identifier))
 					ViperContext.GlobalContext.Register(compound);
 			}
 		}

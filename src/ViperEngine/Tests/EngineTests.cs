@@ -1,4 +1,6 @@
 using System;
+using System.IO;
+using System.Linq;
 using Microsoft.Xna.Framework;
 using NUnit.Framework;
 using ViperEngine.Util;
@@ -58,6 +60,27 @@ namespace ViperEngine.Tests
 			var second = timesTen.Instance();
 			second.Inputs[0] = Node("Pass-through: Int32", 2);
 			TestNode(Node("Array2", first, second), new[] { 10, 20 });
+		}
+
+		[Test]
+		public void CompoundsLoadAfterTheCompoundsTheyUse()
+		{
+			var directory = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+			Directory.CreateDirectory(directory);
+			var helper = Compound("Helper", Node("Add", Node("Input: Int32"), 100));
+			var user = helper.Instance();
+			user.Inputs[0] = Node("Input: Int32");
+			GraphXML.Save(Compound("AUsesHelper", user).Graph, Path.Combine(directory, "AUsesHelper" + ViperFileExtensions.Instance.CompoundFileExt));
+			GraphXML.Save(helper.Graph, Path.Combine(directory, "Helper" + ViperFileExtensions.Instance.CompoundFileExt));
+			try
+			{
+				ViperCompound.LoadAndRegisterCompounds(Directory.GetFiles(directory).OrderBy(file => file).Select(file => new GraphXML(file)), true);
+				TestNode(Node("AUsesHelper", 5), 105);
+			}
+			finally
+			{
+				Directory.Delete(directory, true);
+			}
 		}
 
 		[Test]
