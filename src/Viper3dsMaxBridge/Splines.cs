@@ -36,30 +36,16 @@ namespace ViperMaxOperators
 	}
 
 	/// <summary>
-	/// A shape: its splines.
+	/// A shape of splines, a type that graphs take as an input.
 	/// </summary>
 	public class ShapeObject
 	{
-		public IArray<Spline> Splines { get; }
-
-		public ShapeObject(IArray<Spline> splines)
-		{
-			Splines = splines;
-		}
 	}
 
 	/// <summary>
-	/// A particle system's state: the particles' positions and velocities.
+	/// A particle system, a type that graphs take as an input.
 	/// </summary>
 	public class ParticleObject
 	{
-		public IArray<Vector3> Positions { get; }
-		public IArray<Vector3> Velocities { get; }
-
-		public ParticleObject(IArray<Vector3> positions, IArray<Vector3> velocities)
-		{
-			Positions = positions;
-			Velocities = velocities;
-		}
 	}
 }

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 namespace ViperEngine
 {
 	/// <summary>
-	/// The state of one running instance of a compiled graph: the buffers of its cache nodes, by node id.
+	/// The state of one running instance of a compiled graph: the buffers of its cache nodes, by cache id.
 	/// </summary>
 	public class InstanceState
 	{
@@ -36,11 +36,11 @@ namespace ViperEngine
 		/// <summary>
 		/// The node's cache in this instance, made with the function's value the first time.
 		/// </summary>
-		public static Cache<T> CreateStaticCache<T>(InstanceState state, int nodeId, Func<T> function)
+		public static Cache<T> CreateStaticCache<T>(InstanceState state, int cacheId, Func<T> function)
 		{
 			object buffer;
-			if (!state.CacheBuffers.TryGetValue(nodeId, out buffer))
-				state.CacheBuffers[nodeId] = buffer = new Cache<T>(function);
+			if (!state.CacheBuffers.TryGetValue(cacheId, out buffer))
+				state.CacheBuffers[cacheId] = buffer = new Cache<T>(function);
 			return (Cache<T>)buffer;
 		}
 
