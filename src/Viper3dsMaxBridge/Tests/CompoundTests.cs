@@ -97,8 +97,7 @@ namespace Viper3dsMaxBridge.Tests {
                     Console.WriteLine("Failed to load {0}: {1}", file, exc.Message);
                     errorsFound = true;
                 }
-                // This flag stays set after the first load failure.
-                if (!errorsFound) {   // Don't check UUID if it failed to load
+                if (graph != null) {   // Don't check UUID if it failed to load
                     try {
                         // HashSet.Add returns false for an id already seen; the assert turns that
                         // into an exception caught below.
