@@ -18,8 +18,7 @@ namespace Viper3dsMaxBridge
 
 		public static IntList CreateInstance()
 		{
-			var x = new IntList();
-			return x;
+			return new IntList();
 		}
 	}
 
@@ -31,8 +30,7 @@ namespace Viper3dsMaxBridge
 
 		public static StringList CreateInstance()
 		{
-			var x = new StringList();
-			return x;
+			return new StringList();
 		}
 	}
 
@@ -44,8 +42,7 @@ namespace Viper3dsMaxBridge
 
 		public static BooleanList CreateInstance()
 		{
-			var x = new BooleanList();
-			return x;
+			return new BooleanList();
 		}
 
 	}
