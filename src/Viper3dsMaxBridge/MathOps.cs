@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Autodesk.Sequences;
 using Microsoft.Xna.Framework;
-using Vec3 = Microsoft.Xna.Framework.Vector3;
 
 namespace ViperMaxOperators
 {
@@ -35,22 +34,22 @@ namespace ViperMaxOperators
 			return Math.Sign(Comparer<T>.Default.Compare(a, b));
 		}
 
-		public static Vec3 Vector3(float x, float y, float z)
+		public static Vector3 Vector3(float x, float y, float z)
 		{
-			return new Vec3(x, y, z);
+			return new Vector3(x, y, z);
 		}
 
-		public static float X(Vec3 v)
+		public static float X(Vector3 v)
 		{
 			return v.X;
 		}
 
-		public static float Y(Vec3 v)
+		public static float Y(Vector3 v)
 		{
 			return v.Y;
 		}
 
-		public static float Z(Vec3 v)
+		public static float Z(Vector3 v)
 		{
 			return v.Z;
 		}
@@ -73,7 +72,7 @@ namespace ViperMaxOperators
 			return Random.Shared.NextSingle();
 		}
 
-		public static Matrix TranslationMatrix(Vec3 v)
+		public static Matrix TranslationMatrix(Vector3 v)
 		{
 			return Matrix.CreateTranslation(v);
 		}
