@@ -33,7 +33,7 @@ namespace ViperMaxOperators.BulletPhysicsOps
 
 		public static World SetGravity(World world, Vector3 gravity)
 		{
-			world.Jitter.Gravity = RigidBody.J(gravity);
+			world.Jitter.Gravity = RigidBody.ToJVector(gravity);
 			return world;
 		}
 

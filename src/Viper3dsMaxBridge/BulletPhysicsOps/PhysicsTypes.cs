@@ -38,11 +38,11 @@ namespace ViperMaxOperators.BulletPhysicsOps
 		internal JBody AddTo(JWorld world)
 		{
 			var b = world.CreateRigidBody();
-			b.AddShape(new PointCloudShape(Points.Select(J)));
+			b.AddShape(new PointCloudShape(Points.Select(ToJVector)));
 			Transform.Decompose(out _, out var q, out var t);
-			b.Position = J(t);
+			b.Position = ToJVector(t);
 			b.Orientation = new JQuaternion(q.X, q.Y, q.Z, q.W);
-			b.Velocity = J(LinearVelocity);
+			b.Velocity = ToJVector(LinearVelocity);
 			var d = Dynamics;
 			b.Friction = d.Friction;
 			b.Restitution = d.Restitution;
@@ -55,7 +55,7 @@ namespace ViperMaxOperators.BulletPhysicsOps
 			return b;
 		}
 
-		internal static JVector J(Vector3 v)
+		internal static JVector ToJVector(Vector3 v)
 		{
 			return new JVector(v.X, v.Y, v.Z);
 		}
